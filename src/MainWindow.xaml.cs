@@ -2105,7 +2105,7 @@ namespace MDFPatchPrint
             {
                 using (var fw = new IDFWrapper())
                 {
-                    result = fw.PrintIDFChart(arg.Dir, arg.Arg, arg.PrinterName, arg.DocName, arg.OutputFileName);
+                    result = fw.PrintIDFChart(arg.Dir, arg.Cmd, arg.Arg, arg.PrinterName, arg.DocName, arg.OutputFileName);
                 }
 
                 // With /HCP the print file is deleted after sending. A failed delete is ignored
