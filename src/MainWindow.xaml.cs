@@ -809,7 +809,7 @@ namespace MDFPatchPrint
             // Otherwise the first queue is used.
             var defaultPrinter = new LocalPrintServer().DefaultPrintQueue;
            
-            var inQueue = Printers.Where(p => p.FullName == defaultPrinter.FullName); 
+            var inQueue = Printers.Where(p => p.FullName == defaultPrinter?.FullName); 
             if(inQueue.Count() > 0)
             {
                 cmbPrinters.SelectedValue = inQueue.First();
