@@ -1485,6 +1485,7 @@ namespace MDFPatchPrint
             // Reapplying the filter may remove the current chart, so the first visible chart is
             // selected again.
             cmbImgName.SelectedIndex = 0;
+            curParamInfo = cmbImgName.SelectedValue as ParamInfo ?? curParamInfo;
 
             // A width outside the new chart's range is replaced by the chart's default width.
             if (PaperWidth < curParamInfo.WidthMin || PaperWidth > curParamInfo.WidthMax)
