@@ -1,23 +1,5 @@
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
-using System.Net.Security;
-using System.Net.Sockets;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Xps;
-
-using System.Dynamic;
-using System.Printing;
-using System.Printing.Interop;
-using System.Resources;
-using System.Security.Principal;
-using System.Windows.Documents.Serialization;
-using System.Windows.Forms;
-
 
 namespace MDFPatchPrint
 {

@@ -17,7 +17,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Binding = System.Windows.Data.Binding;
 using MessageBox = System.Windows.MessageBox;
 
 namespace MDFPatchPrint

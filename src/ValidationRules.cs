@@ -1,20 +1,5 @@
 using System;
-using System.IO.Compression;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Runtime.Serialization.Json;
-using System.Windows;
-using System.Windows.Controls;
 using System.Globalization;
-
-using System.Dynamic;
-using System.Printing;
-using System.Printing.Interop;
-using System.Resources;
-using System.Security.Principal;
-using System.Windows.Documents.Serialization;
-using System.Windows.Forms;
-using System.Windows.Xps;
 
 namespace MDFPatchPrint
 {
