@@ -696,7 +696,7 @@ namespace MDFPatchPrint
             PaperWidthMax = 50;
             IDFValueMin = 0;
             // The white/metal range shares the optimizer limits, 0 to 100.
-            IDFValueWhiteMetalMin = 0; IDFValueWhiteMetalMax = IDFValueRLMax;
+            IDFValueWhiteMetalMin = IDFValueRLMin; IDFValueWhiteMetalMax = IDFValueRLMax;
             IDFValueUpperMax = 400;
             IDFValueUpperEnable = true;
             IsIDFValueLowerTextBoxValidation = false;
@@ -905,7 +905,7 @@ namespace MDFPatchPrint
                                     {
                                         // Exit codes for rejected options: /M 1, /F 2, /N 3, /RL
                                         // 4, /QUE 5. Parse and lookup failures give -1.
-                                        Environment.Exit(1);
+                                        Environment.Exit(Constants.PmiError);
                                         return;
                                     }
                                 }
@@ -922,7 +922,7 @@ namespace MDFPatchPrint
                                 // IDFValueRLMax, as set in the constructor.
                                 if (whiteMetal < IDFValueWhiteMetalMin || whiteMetal > IDFValueWhiteMetalMax)
                                 {
-                                    Environment.Exit(2);
+                                    Environment.Exit(Constants.WhMsError);
                                     return;
                                 }
                                 IsWhMsSpecifiedByCommandLine = true;
@@ -932,7 +932,7 @@ namespace MDFPatchPrint
                             chartTypeName = param.Value;
                             if (!ChartFuncAcceptList.Contains(chartTypeName))
                             {
-                                Environment.Exit(3);
+                                Environment.Exit(Constants.ChartTypeError);
                                 return;
                             }
                             ChartFuncVisibility = Visibility.Collapsed;
@@ -942,7 +942,7 @@ namespace MDFPatchPrint
                                 var rl = int.Parse(param.Value);
                                 if (rl < IDFValueRLMin || rl > IDFValueRLMax)
                                 {
-                                    Environment.Exit(4);
+                                    Environment.Exit(Constants.OptimizerError);
                                     return;
                                 }
                                 IsOptimizerSpecifiedByCommandLine = true;
@@ -956,7 +956,7 @@ namespace MDFPatchPrint
                             specifiedQueue = param.Value;
                             if (!Printers.Any(p => p.Name == specifiedQueue))
                             {
-                                Environment.Exit(5);
+                                Environment.Exit(Constants.PrinterQueueError);
                                 return;
                             }
                             PrinterQueueVisibility = Visibility.Collapsed;
@@ -1011,7 +1011,7 @@ namespace MDFPatchPrint
             }
             catch (Exception ex) when (ex is InvalidOperationException || ex is IndexOutOfRangeException || ex is ArgumentNullException || ex is FormatException || ex is OverflowException || ex is SerializationException)
             {
-                Environment.Exit(-1);
+                Environment.Exit(Constants.CommandLineFormatError);
             }
         }
 
@@ -2148,8 +2148,8 @@ namespace MDFPatchPrint
             {
                 if (!RawPrinterHelper.SendFileToPrinter(arg.PrinterName, arg.DocName, arg.OutputFileName))
                 {
-                    // 999 stands for any failure reported by the raw send.
-                    result = 999;
+                    // Any failure reported by the raw send gives the wrapper's send error code.
+                    result = IDFWrapper.SendError;
                 }
             });
 
