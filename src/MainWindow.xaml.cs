@@ -34,13 +34,13 @@ namespace MDFPatchPrint
         bool? IsWhMsSpecifiedByCommandLine { get; set; }
         bool? IsOptimizerSpecifiedByCommandLine { get; set; }
         Dictionary<string, string> EngineArgsFromCommandLineParams { get; set; } = new Dictionary<string, string>();
-        string pattern1 = "config_path\\s*=\\s*(.+)$";
+        string patternConfigPath = "config_path\\s*=\\s*(.+)$";
         /// <summary>
         /// Matches a mode line that does not start with '/' and has at least six comma-separated
         /// fields. The fourth from last may be empty. The leading ".+" can itself contain commas,
         /// so longer lines also match.
         /// </summary>
-        string pattern2 = "^[^/].+,[^,]+,[^,]+,[^,]*,[^,]+,[^,]+$";
+        string patternV2Cfg = "^[^/].+,[^,]+,[^,]+,[^,]*,[^,]+,[^,]+$";
         string patternTitleSuffix = "title_suffix\\s*=\\s*(.+)$";
         string patternCRSpeed = "cr_speed\\s*=\\s*(.+)$";
         List<string> ChartFuncAcceptList = new List<string> { "Detail" };
@@ -1019,7 +1019,7 @@ namespace MDFPatchPrint
         {
             // config_path in the ini names the cfg file relative to the same folder. Null means
             // there is no ini or no such key.
-            var cfgName = getValueFromIniFile(dir, pattern1);
+            var cfgName = getValueFromIniFile(dir, patternConfigPath);
             if (cfgName == null)
             {
                 return null;
@@ -1097,7 +1097,7 @@ namespace MDFPatchPrint
                                 mediaTypes.Add(values[0]);
                             }
                         }
-                        else if (Regex.Match(trimedLine, pattern2, RegexOptions.IgnoreCase).Success)
+                        else if (Regex.Match(trimedLine, patternV2Cfg, RegexOptions.IgnoreCase).Success)
                         {
                             try
                             {
@@ -1181,7 +1181,7 @@ namespace MDFPatchPrint
                                 var validCharts = new HashSet<string>();
 
                                 // Columns 14, 19, 24, 29 and 34 each gate one chart type; "-1"
-                                // means the chart is not offered for this mode. pattern2 only
+                                // means the chart is not offered for this mode. patternV2Cfg only
                                 // guarantees six fields, so a shorter line throws
                                 // IndexOutOfRangeException here. The catch below then skips just
                                 // that line.
@@ -1813,14 +1813,14 @@ namespace MDFPatchPrint
             comm = comm.Replace("\\", "");
             comm = comm.Replace("\"", "\\\"");
 
-            var serialnumer = (App.Current as App).GetFolderName(printer.Name);
+            var folderName = (App.Current as App).GetFolderName(printer.Name);
 
-            if (serialnumer == null)
+            if (folderName == null)
             {
                 return;
             }
 
-            var outdir = Path.Combine(SaveDir, serialnumer);
+            var outdir = Path.Combine(SaveDir, folderName);
 
             if (CmdToolVersion == CommandLineToolVersion.V1)
             {
@@ -1846,7 +1846,7 @@ namespace MDFPatchPrint
                 }
 
                 // v1.xのファイル出力とコマンドライン引数の切り替え
-                outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}.prn", serialnumer, ptype, patterntype, width, idflower, interval);
+                outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}.prn", folderName, ptype, patterntype, width, idflower, interval);
                 // v1.x takes positional arguments: mode, chart, width, lower, interval, output
                 // path and comment. No /C, /RL, /AQ or /CS is added later for this version.
                 cmd = string.Format("{0} \"{1}\" {2} {3} {4} \"{5}\\{6}\" \"{7}\"", ptype, patterntype, width, idflower, interval, outdir, outfile, comm);
@@ -1859,7 +1859,7 @@ namespace MDFPatchPrint
                 if (pattern.Name == "White/Metal Chart Print")
                 {
                     // 白/メタ用
-                    outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}.prn", serialnumer, ptype, patterntype, width, idflower, interval);
+                    outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}.prn", folderName, ptype, patterntype, width, idflower, interval);
                     cmd = string.Format("/M {0} /N \"{1}\" /W {2} /L {3} /I {4} /O \"{5}\\{6}\"", ptype, patterntype, width, idflower, interval, outdir, outfile);
                     Console.WriteLine("Root : White/Metal Chart Print \r\n");
                 }
@@ -1870,28 +1870,28 @@ namespace MDFPatchPrint
                     if ((!IDFValueWhiteMetalEnable) && string.IsNullOrEmpty(idfupper))
                     {
                         // mark率設定はいじらない。
-                        outfile = string.Format("{0}_{2}_m{1}_w{3}.prn", serialnumer, ptype, patterntype, width);
+                        outfile = string.Format("{0}_{2}_m{1}_w{3}.prn", folderName, ptype, patterntype, width);
                         cmd = string.Format("/M {0} /N \"{1}\" /W {2} /O \"{3}\\{4}\"", ptype, patterntype, width, outdir, outfile);
                         Console.WriteLine("Root : Rough Chart (Serial) Print1 \r\n");
                     }
                     else if (IDFValueWhiteMetalEnable && string.IsNullOrEmpty(idfupper))
                     {
                         // 白/メタだけ。
-                        outfile = string.Format("{0}_{2}_m{1}_w{3}_f{4}.prn", serialnumer, ptype, patterntype, width, idfwm);
+                        outfile = string.Format("{0}_{2}_m{1}_w{3}_f{4}.prn", folderName, ptype, patterntype, width, idfwm);
                         cmd = string.Format("/M {0} /N \"{1}\" /W {2} /O \"{3}\\{4}\" /F {5}", ptype, patterntype, width, outdir, outfile, idfwm);
                         Console.WriteLine("Root : Rough Chart (Serial) Print2 \r\n");
                     }
                     else if (!IDFValueWhiteMetalEnable && !string.IsNullOrEmpty(idfupper))
                     {
                         // mark上限設定だけ。
-                        outfile = string.Format("{0}_{2}_m{1}_w{3}_r{4}.prn", serialnumer, ptype, patterntype, width, idfupper);
+                        outfile = string.Format("{0}_{2}_m{1}_w{3}_r{4}.prn", folderName, ptype, patterntype, width, idfupper);
                         cmd = string.Format("/M {0} /N \"{1}\" /W {2} /O \"{3}\\{4}\" /R {5}", ptype, patterntype, width, outdir, outfile, idfupper);
                         Console.WriteLine("Root : Rough Chart (Serial) Print3 \r\n");
                     }
                     else
                     {
                         // 全部
-                        outfile = string.Format("{0}_{2}_m{1}_w{3}_f{4}_r{5}.prn", serialnumer, ptype, patterntype, width, idfwm, idfupper);
+                        outfile = string.Format("{0}_{2}_m{1}_w{3}_f{4}_r{5}.prn", folderName, ptype, patterntype, width, idfwm, idfupper);
                         cmd = string.Format("/M {0} /N \"{1}\" /W {2} /O \"{3}\\{4}\" /F {5} /R {6}", ptype, patterntype, width, outdir, outfile, idfwm, idfupper);
                         Console.WriteLine("Root : Rough Chart (Serial) Print4 \r\n");
                     }
@@ -1903,28 +1903,28 @@ namespace MDFPatchPrint
                     if ((!IDFValueWhiteMetalEnable) && string.IsNullOrEmpty(idfupper))
                     {
                         // mark率設定はいじらない。
-                        outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}.prn", serialnumer, ptype, patterntype, width, idflower, interval);
+                        outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}.prn", folderName, ptype, patterntype, width, idflower, interval);
                         cmd = string.Format("/M {0} /N \"{1}\" /W {2} /L {3} /I {4} /O \"{5}\\{6}\"", ptype, patterntype, width, idflower, interval, outdir, outfile);
                         Console.WriteLine("Root : Other Print1\r\n");
                     }
                     else if (IDFValueWhiteMetalEnable && string.IsNullOrEmpty(idfupper))
                     {
                         // 白/メタだけ。
-                        outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}_f{6}.prn", serialnumer, ptype, patterntype, width, idflower, interval, idfwm);
+                        outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}_f{6}.prn", folderName, ptype, patterntype, width, idflower, interval, idfwm);
                         cmd = string.Format("/M {0} /N \"{1}\" /W {2} /L {3} /I {4} /O \"{5}\\{6}\" /F {7}", ptype, patterntype, width, idflower, interval, outdir, outfile, idfwm);
                         Console.WriteLine("Root : Other Print2\r\n");
                     }
                     else if (!IDFValueWhiteMetalEnable && !string.IsNullOrEmpty(idfupper))
                     {
                         // mark上限設定だけ。
-                        outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}_r{6}.prn", serialnumer, ptype, patterntype, width, idflower, interval, idfupper);
+                        outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}_r{6}.prn", folderName, ptype, patterntype, width, idflower, interval, idfupper);
                         cmd = string.Format("/M {0} /N \"{1}\" /W {2} /L {3} /I {4} /O \"{5}\\{6}\" /R {7}", ptype, patterntype, width, idflower, interval, outdir, outfile, idfupper);
                         Console.WriteLine("Root : Other Print3\r\n");
                     }
                     else
                     {
                         // 全部
-                        outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}_f{6}_r{7}.prn", serialnumer, ptype, patterntype, width, idflower, interval, idfwm, idfupper);
+                        outfile = string.Format("{0}_{2}_m{1}_w{3}_s{4}_v{5}_f{6}_r{7}.prn", folderName, ptype, patterntype, width, idflower, interval, idfwm, idfupper);
                         cmd = string.Format("/M {0} /N \"{1}\" /W {2} /L {3} /I {4} /O \"{5}\\{6}\" /F {7} /R {8}", ptype, patterntype, width, idflower, interval, outdir, outfile, idfwm, idfupper);
                         Console.WriteLine("Root : Other Print4 \r\n");
                     }
