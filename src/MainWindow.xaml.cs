@@ -719,34 +719,20 @@ namespace MDFPatchPrint
             #region 入力数値範囲チェック機能追加
             // The rules are added after InitializeComponent so they attach to the bindings
             // declared in the XAML. They receive this window so they can read the current limits.
-            var queskyouPaperWidth = BindingOperations.GetBinding(txtPaperWidth, TextBox.TextProperty);
-            var paperrangeRule = new PaperWidthValidationRule(this);
-            queskyouPaperWidth.ValidationRules.Add(paperrangeRule);
-            var queskyou2 = BindingOperations.GetBinding(txtIDFInterval, TextBox.TextProperty);
-            var Interval2 = new IntervalLimitValidationRule(this);
-            queskyou2.ValidationRules.Add(Interval2);
-            var queskyou3 = BindingOperations.GetBinding(txtIDFValueLower, TextBox.TextProperty);
-            var Lower3 = new LowerLimitValidationRule(this);
-            queskyou3.ValidationRules.Add(Lower3);
-            var queskyouIDFValueWhiteMetal = BindingOperations.GetBinding(txtIDFValueWhiteMetal, TextBox.TextProperty);
-            var IDFValueWhiteMetalLimitRange = new IDFValueWhiteMetalLimitValidationRule(this);
-            queskyouIDFValueWhiteMetal.ValidationRules.Add(IDFValueWhiteMetalLimitRange);
-            var queskyou4 = BindingOperations.GetBinding(txtIDFValueUpper, TextBox.TextProperty);
-            var Upper4 = new IDFValueUpperValidationRule(this);
-            queskyou4.ValidationRules.Add(Upper4);
-            var ruleIDFValueRL = BindingOperations.GetBinding(txtIDFValueRL, TextBox.TextProperty);
-            var IDFValueRLRange = new IDFRLValidationRule(this);
-            ruleIDFValueRL.ValidationRules.Add(IDFValueRLRange);
+            BindingOperations.GetBinding(txtPaperWidth, TextBox.TextProperty).ValidationRules.Add(new PaperWidthValidationRule(this));
+            BindingOperations.GetBinding(txtIDFInterval, TextBox.TextProperty).ValidationRules.Add(new IntervalLimitValidationRule(this));
+            BindingOperations.GetBinding(txtIDFValueLower, TextBox.TextProperty).ValidationRules.Add(new LowerLimitValidationRule(this));
+            BindingOperations.GetBinding(txtIDFValueWhiteMetal, TextBox.TextProperty).ValidationRules.Add(new IDFValueWhiteMetalLimitValidationRule(this));
+            BindingOperations.GetBinding(txtIDFValueUpper, TextBox.TextProperty).ValidationRules.Add(new IDFValueUpperValidationRule(this));
+            BindingOperations.GetBinding(txtIDFValueRL, TextBox.TextProperty).ValidationRules.Add(new IDFRLValidationRule(this));
             #endregion
 
             #region ファイル一覧を生成
-            var printserver = new PrintServer();
-            foreach (var p in printserver.GetPrintQueues())
+            foreach (var p in new PrintServer().GetPrintQueues())
             {
-                var name = p.Name;
                 // Only queues that map to a settings folder are listed. Others cannot be used to
                 // find a cfg file.
-                if ((App.Current as App).GetFolderName(name) != null)
+                if ((App.Current as App).GetFolderName(p.Name) != null)
                 {
                     Printers.Add(p);
                 }
@@ -1751,8 +1737,6 @@ namespace MDFPatchPrint
         {
             string chartFuncValue;
             string queueValue;
-            var ptypeind = cmbPrintMode.SelectedValue;
-            var exedir = toolExeDir;
             var printer = Printers[cmbPrinters.SelectedIndex];
             var pattern = (ParamInfo)cmbImgName.SelectedValue;
             var patterntype = Path.GetFileNameWithoutExtension(pattern.Path);
@@ -1766,7 +1750,7 @@ namespace MDFPatchPrint
             string outfile;
             string cmd;
             var idfupper = txtIDFValueUpper.Text;
-            var ptype = ptypeind.ToString();
+            var ptype = cmbPrintMode.SelectedValue.ToString();
 
             // Values given on the command line override whatever the UI currently shows.
             string newVal;
@@ -1933,13 +1917,13 @@ namespace MDFPatchPrint
             Console.WriteLine("prn File :" + outfile);
 
             ChildProcessArg arg = new ChildProcessArg();
-            arg.Dir = exedir;
+            arg.Dir = toolExeDir;
             
             arg.Cmd = (App.Current as App).toolExe;
 
             // If the v2 tool is not present in the printer's folder, the v1.x executable name is
             // used instead.
-            if (!File.Exists(Path.Combine(exedir, (App.Current as App).toolExe)))
+            if (!File.Exists(Path.Combine(toolExeDir, (App.Current as App).toolExe)))
             {
                 arg.Cmd = (App.Current as App).v1xToolExe;
             }
@@ -2001,7 +1985,7 @@ namespace MDFPatchPrint
 
         private void btnExit_Click(object sender, RoutedEventArgs e)
         {
-            (App.Current as App).Shutdown();
+            App.Current.Shutdown();
         }
 
         /// <summary>
@@ -2018,7 +2002,7 @@ namespace MDFPatchPrint
             string saveDir;
             var printer = Printers[cmbPrinters.SelectedIndex];
 
-            var folderName = (App.Current as App).GetFolderName(printer.Name); ;
+            var folderName = (App.Current as App).GetFolderName(printer.Name);
 
             if (folderName == null)
             {
@@ -2049,10 +2033,8 @@ namespace MDFPatchPrint
 
                 // The queue is read again after the dialog. The document name sent is the chosen
                 // file's name without its path.
-                var selectedPrinter = Printers[cmbPrinters.SelectedIndex];
-                String strPrinter = selectedPrinter.Name;
+                String strPrinter = Printers[cmbPrinters.SelectedIndex].Name;
 
-                ParamInfo curParamInfo = (ParamInfo)cmbImgName.SelectedValue;
                 string strDocumentName = ofd.SafeFileName;
                 if(MessageBox.Show("It may take a little while. Are you sure?", (App.Current as App).AppTitle, MessageBoxButton.OKCancel) == MessageBoxResult.Cancel)
                 {
@@ -2062,7 +2044,7 @@ namespace MDFPatchPrint
                 this.IsEnabled = false;
 
                 var prog = new ProgressDialog();
-                prog.Owner = (App.Current as App).MainWindow;
+                prog.Owner = App.Current.MainWindow;
                 prog.Show();
                 prog.Description = "Now processing. \nWait for a while. ";
 
@@ -2096,7 +2078,7 @@ namespace MDFPatchPrint
             this.IsEnabled = false;
 
             var prog = new ProgressDialog();
-            prog.Owner = (App.Current as App).MainWindow;
+            prog.Owner = App.Current.MainWindow;
             prog.Show();
             prog.Description = msgtxt;
 
@@ -2139,7 +2121,7 @@ namespace MDFPatchPrint
             this.IsEnabled = false;
 
             var prog = new ProgressDialog();
-            prog.Owner = (App.Current as App).MainWindow;
+            prog.Owner = App.Current.MainWindow;
             prog.Show();
             prog.Description = msgtxt;
 
