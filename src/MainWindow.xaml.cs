@@ -664,7 +664,7 @@ namespace MDFPatchPrint
                 OnPropertyChanged("IdfUpperLimitVisibility");
             }
         }
-        #endregion 一部可視性の設定用変数
+        #endregion UI設定用変数
 
         #region プリンタドライバに応じたソフト用設定変数
         const string InkSetColor = "Color";
@@ -1718,7 +1718,7 @@ namespace MDFPatchPrint
         #region 文字列系
 
         string toolExeDir;
-        #endregion filename
+        #endregion 文字列系
         #endregion
 
         #region ボタンイベントハンドラ
