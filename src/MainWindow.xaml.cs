@@ -1298,12 +1298,12 @@ namespace MDFPatchPrint
             {
                 toolExeDir = Path.Combine((App.Current as App).ExeDir, folderName);
 
-                List<string> strList = new List<string>() { "WhMs", "RoughS", "Rough", "Detail", "TextLine" };
+                List<string> chartKeys = new List<string>() { "WhMs", "RoughS", "Rough", "Detail", "TextLine" };
 
-                System.Console.WriteLine("The number of files starting with c is {0}.", strList.Count);
+                System.Console.WriteLine("The number of files starting with c is {0}.", chartKeys.Count);
 
                 Patterns.Clear();
-                foreach (var s in strList)
+                foreach (var s in chartKeys)
                 {
                     // Each chart's ParamInfo is JSON stored in appSettings under the chart key.
                     // Keys with no value are skipped.
